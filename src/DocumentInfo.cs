@@ -1,0 +1,89 @@
+using BackSync.Properties;
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using IVisio = Microsoft.Office.Interop.Visio;
+
+namespace BackSync
+{
+    public class DocumentInfo
+    {
+        private const int ScopeCommand1024 = 1024;
+        private const int ScopeCommand1022 = 1022;
+        private const int ScopeCommand1184 = 1184;
+
+        private readonly IVisio.Document _doc;
+
+        private readonly DocumentSettings _docSettings;
+
+        public List<UpdateInfo> UpdateInfos;
+
+        public PanelFrame PanelFrame;
+
+        public FormRefresh FormRefresh;
+
+        private void DataRecordsetsOnDataRecordsetChanged(IVisio.DataRecordsetChangedEvent dataRecordsetChanged)
+        {
+        }
+
+        private void PagesOnShapeLinkAdded(IVisio.Shape shape, int dataRecordsetId, int dataRowId)
+        {
+            if (_docSettings.BindUnderscore || _docSettings.BindText)
+                RecordsetProcessor.UpdateShapeUnderscoreCells(shape, dataRecordsetId, _docSettings);
+        }
+
+        private void DocOnShapeExitedTextEdit(IVisio.Shape shape)
+        {
+            if (_docSettings.BindText)
+                RecordsetProcessor.UpdateShapeTextFormula(shape, _docSettings);
+        }
+
+        /// <summary>
+        /// Runs for every added shape, and shapes with no linked data are ignored.
+        /// </summary>
+        private void DocOnShapeAdded(IVisio.Shape shape)
+        {
+            shape.GetLinkedDataRecordsetIDs(out var linkedRecordsetIds);
+            if (linkedRecordsetIds.Length == 0) return;
+            if (_docSettings.BindUnderscore || _docSettings.BindText)
+            {
+                // A shape can link to several recordsets, so the cells are refreshed for each one.
+                foreach (int datarecordsetId in linkedRecordsetIds)
+                {
+                    RecordsetProcessor.UpdateShapeUnderscoreCells(shape, datarecordsetId, _docSettings);
+                }
+            }
+            var app = shape.Application;
+            // The break-link prompt is shown only while one of these application scopes is active,
+            // so other ways of adding a shape leave the links alone.
+            if (!app[ScopeCommand1024] && 
+                !app[ScopeCommand1022] && 
+                !app[ScopeCommand1184]) return;
+            if (Settings.Default.BreakDataLinksOnAdd)
+            {
+                var window = new NativeWindow();
+                // Gives the dialog the diagram window as owner so it stays modal over that window.
+                window.AssignHandle((IntPtr)shape.Document.Application.ActiveWindow.WindowHandle32);
+                var dictionary = new Dictionary<string, string>();
+                // A dry run that only fills the dictionary with the fields the user will be asked
+                // to edit.
+                RecordsetProcessor.BreakConnection(shape, dictionary, false);
+                var formNewRow = new FormNewRow(dictionary);
+                if (formNewRow.ShowDialog(window) != DialogResult.OK) return;
+                // Breaking runs inside one undo scope, so it can be undone in one step. On failure
+                // the scope is ended with false, which discards the changes.
+                var undoScope = app.BeginUndoScope("Breaking connections");
+                try
+                {
+                    RecordsetProcessor.BreakConnection(shape, formNewRow.NewFields, true);
+                    app.EndUndoScope(undoScope, true);
+                }
+                catch (Exception ex)
+                {
+                    app.EndUndoScope(undoScope, false);
+                    MessageBox.Show(ex.Message, Resources.MessageBox_ErrorCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                }
+            }
+        }
+    }
+}
