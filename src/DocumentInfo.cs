@@ -22,6 +22,17 @@ namespace BackSync
 
         public FormRefresh FormRefresh;
 
+        public DocumentInfo(IVisio.Document doc)
+        {
+            _doc = doc;
+            _docSettings = SettingsManager.Load(doc);
+            UpdateInfos = new List<UpdateInfo>();
+            _doc.ShapeAdded += DocOnShapeAdded;
+            _doc.ShapeExitedTextEdit += DocOnShapeExitedTextEdit;
+            _doc.Pages.ShapeLinkAdded += PagesOnShapeLinkAdded;
+            _doc.DataRecordsets.DataRecordsetChanged += DataRecordsetsOnDataRecordsetChanged;
+        }
+
         private void DataRecordsetsOnDataRecordsetChanged(IVisio.DataRecordsetChangedEvent dataRecordsetChanged)
         {
         }

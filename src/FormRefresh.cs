@@ -7,7 +7,7 @@ using Microsoft.Office.Interop.Visio;
 
 namespace BackSync
 {
-    public class FormRefresh : Form
+    public class FormRefresh : Form, DialogRunner
     {
         private readonly Addin _thisAddin;
 
@@ -47,7 +47,7 @@ namespace BackSync
 
                 var backgroundWorker = new ItemBackgroundWorker
                 {
-                    Index = index - 1,
+                    Index = item.Index,
                     RecordsetId = dataRecordset.ID,
                     WorkerReportsProgress = true,
                     WorkerSupportsCancellation = true,
@@ -325,6 +325,18 @@ namespace BackSync
             RunWork(GetSelectedItem(), true, false);
         }
 
+        private void buttonStop_Click(object sender, EventArgs e)
+        {
+            foreach (ListViewItem item in listViewEx.Items)
+            {
+                var worker = GetItemWorker(item);
+                if (worker.IsBusy)
+                {
+                    worker.CancelAsync();
+                }
+            }
+        }
+
         private void buttonPreviewAll_Click(object sender, EventArgs e)
         {
             SettingsManager.Store(VisioWindow.Document, documentSettings);
@@ -386,6 +398,7 @@ namespace BackSync
             resources.ApplyResources(buttonStop, "buttonStop");
             buttonStop.Name = "buttonStop";
             buttonStop.UseVisualStyleBackColor = true;
+            buttonStop.Click += buttonStop_Click;
             // 
             // buttonClose
             // 

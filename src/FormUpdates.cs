@@ -266,8 +266,8 @@ namespace BackSync
             }
 
             // activate canvas
-            Page page = _window.Document.Pages[info.PageId];
-            Shape shape = page.Shapes[info.ShapeId];
+            Page page = _window.Document.Pages.ItemFromID[info.PageId];
+            Shape shape = page.Shapes.ItemFromID[info.ShapeId];
             // The page is switched before centering, so the window shows the page that holds the
             // shape.
             _window.Page = page.Name;

@@ -49,7 +49,7 @@ namespace BackSync
                 return false;
             }
         }
-        private static bool? _licenseExpired = false;
+        private static bool? _licenseExpired;
         public static bool Expired
         {
             get
