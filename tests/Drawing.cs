@@ -27,8 +27,7 @@ namespace BackSync.Tests
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
             ConnectionString = "Driver=SQLite3;Database=" + path;
-            foreach (var statement in File.ReadAllText("items.sql").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Where(s => s.Trim() != ""))
-                Sql(statement);
+            Sql(File.ReadAllText("items.sql"));
             Visio = Example.Program.OpenDrawing(ConnectionString, "SELECT * FROM items", keyColumn);
             Addin = new Addin(Visio);
             Addin.Start();
@@ -40,13 +39,15 @@ namespace BackSync.Tests
         public DocumentSettings Settings => SettingsManager.Load(Doc);
         public List<UpdateInfo> UpdateInfos => Addin.DocumentManager.GetDocumentUpdateInfos(Doc.ID);
 
+        /// <summary>Runs statements separated by semicolons.</summary>
         public void Sql(string sql)
         {
             using (var connection = new OdbcConnection(ConnectionString))
-            using (var command = new OdbcCommand(sql, connection))
             {
                 connection.Open();
-                command.ExecuteNonQuery();
+                foreach (var statement in sql.Split(';').Where(s => s.Trim() != ""))
+                    using (var command = new OdbcCommand(statement, connection))
+                        command.ExecuteNonQuery();
             }
         }
 
@@ -61,7 +62,8 @@ namespace BackSync.Tests
         }
 
         /// <summary>The shape whose shape data holds the row's id.</summary>
-        public IVisio.Shape Shape(int id) => Doc.Pages[1].Shapes.FirstOrDefault(s => s.CellsU["Prop.id"].ResultStr[""] == id.ToString());
+        public IVisio.Shape Shape(int id) => Doc.Pages[1].Shapes.FirstOrDefault(s =>
+            s.get_CellExistsU("Prop.id", 0) != 0 && s.CellsU["Prop.id"].ResultStr[""] == id.ToString());
 
         public string Value(int id) => Shape(id).CellsU["Prop.value"].ResultStr[""];
 
