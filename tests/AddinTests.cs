@@ -27,10 +27,16 @@ namespace BackSync.Tests
             var drawing = new Drawing();
             var mergeDisabled = drawing.Doc.DataRecordsets.Add(drawing.ConnectionString, "SELECT * FROM items", 0, "merge disabled");
             mergeDisabled.RefreshSettings = (int)DtRefreshSettings.visDtMergeDisabled;
+            drawing.Doc.DataRecordsets.Add(drawing.ConnectionString, "SELECT id FROM items", 0, "ids");
             drawing.Addin.Synchronize();
             var form = Application.OpenForms.OfType<FormRefresh>().Single();
             var list = Drawing.Find<ListView>(form, "listViewEx");
-            Assert.Equal(new[] { "SELECT * FROM items" }, list.Items.Cast<ListViewItem>().Select(item => item.Text));
+            Assert.Equal(new[] { "SELECT * FROM items", "ids" }, list.Items.Cast<ListViewItem>().Select(item => item.Text));
+
+            // Each row's status lands on its own row, though a skipped recordset lies between.
+            ((DialogRunner)form).RunSync(true, false);
+            Drawing.PumpUntil(() => list.Items[1].SubItems[2].Text != "");
+            Assert.Equal(SyncStatus.Success.GetSyncStatusText(), list.Items[1].SubItems[2].Text);
 
             var write = list.Controls.OfType<CheckBox>().Last();
             write.Checked = false;
