@@ -68,9 +68,10 @@ namespace Microsoft.Office.Interop.Visio
         /// <summary>IsInScope: true while the host runs the command with that ID.</summary>
         public bool this[int scope] => _scopes.Contains(scope);
 
+        /// <summary>Visio raises these when it opens or closes a file; the example host does neither.</summary>
         public event Action<Document> DocumentOpened;
-        public event Action<Document> DocumentCreated;
         public event Action<Document> BeforeDocumentClose;
+        public event Action<Document> DocumentCreated;
 
         public int BeginUndoScope(string name) => ++_nextUndoScopeId;
 
@@ -85,7 +86,6 @@ namespace Microsoft.Office.Interop.Visio
         }
 
         internal void OnDocumentCreated(Document doc) => DocumentCreated?.Invoke(doc);
-        internal void OnBeforeDocumentClose(Document doc) => BeforeDocumentClose?.Invoke(doc);
     }
 
     public class Documents : Collection<Document>
@@ -140,13 +140,6 @@ namespace Microsoft.Office.Interop.Visio
 
         /// <summary>The host's side: the user has finished typing a shape's text.</summary>
         public void ExitTextEdit(Shape shape) => ShapeExitedTextEdit?.Invoke(shape);
-
-        public void Close()
-        {
-            Application.OnBeforeDocumentClose(this);
-            Application.Documents.Items.Remove(this);
-            if (Application.ActiveDocument == this) Application.ActiveDocument = Application.Documents.Items.LastOrDefault();
-        }
     }
 
     public class Pages : Collection<Page>
@@ -399,9 +392,9 @@ namespace Microsoft.Office.Interop.Visio
 
         public Document Document { get; }
         public int ID { get; }
-        public string Name { get; set; }
+        public string Name { get; }
         public DataConnection DataConnection { get; }
-        public string CommandString { get; set; }
+        public string CommandString { get; }
         public DataColumns DataColumns { get; private set; } = new DataColumns();
         public int RefreshSettings { get; set; }
         public DateTime TimeRefreshed { get; private set; }
