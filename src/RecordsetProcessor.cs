@@ -113,7 +113,7 @@ namespace BackSync
                 }
                 foreach (var shape in linkedShapes[rowId])
                 {
-                    var shapeValues = _columns.Select(column => shape.CellsU["Prop." + column].ResultStr[""]).ToArray();
+                    var shapeValues = ShapeValues(shape);
                     if (current == null)
                     {
                         AddRecord(infos, UpdateStatus.DeletedSourceValue, rowId, null, original, shapeValues, shape);
@@ -145,7 +145,7 @@ namespace BackSync
             {
                 if (!Progress(ref done, total)) return null;
                 if (IsLinked(shape) || !_columns.All(column => shape.get_CellExistsU("Prop." + column, 0) != 0)) continue;
-                var shapeValues = _columns.Select(column => shape.CellsU["Prop." + column].ResultStr[""]).ToArray();
+                var shapeValues = ShapeValues(shape);
                 if (!sourceIndex.ContainsKey(Identity(shapeValues)))
                     AddRecord(infos, UpdateStatus.AddedShapeValue, 0, null, null, shapeValues, shape);
             }
@@ -164,6 +164,11 @@ namespace BackSync
         {
             shape.GetLinkedDataRecordsetIDs(out var recordsetIds);
             return recordsetIds.Cast<int>().Contains(_recordset.ID);
+        }
+
+        private string[] ShapeValues(Shape shape)
+        {
+            return _columns.Select(column => shape.CellsU["Prop." + column].ResultStr[""]).ToArray();
         }
 
         private static string[] Texts(object[] values)
@@ -315,7 +320,7 @@ namespace BackSync
             // Each shape added to the source is linked to its new row.
             foreach (var shape in addedShapes)
             {
-                var identity = Identity(_columns.Select(column => shape.CellsU["Prop." + column].ResultStr[""]).ToArray());
+                var identity = Identity(ShapeValues(shape));
                 var rowId = _recordset.GetDataRowIDs("").FirstOrDefault(id => Identity(Texts(_recordset.GetRowData(id))) == identity);
                 if (rowId != 0)
                     shape.LinkToData(_recordset.ID, rowId, false);
