@@ -244,7 +244,7 @@ namespace Microsoft.Office.Interop.Visio
         public void DeleteRow(short section, short row)
         {
             var rowName = PropRows[row];
-            foreach (var name in _cells.Keys.Where(n => string.Equals(new Cell(this, n).RowName, rowName, StringComparison.OrdinalIgnoreCase)).ToList())
+            foreach (var name in _cells.Keys.Where(n => string.Equals(Cell.RowNameOf(n), rowName, StringComparison.OrdinalIgnoreCase)).ToList())
                 _cells.Remove(name);
             PropRows.RemoveAt(row);
         }
@@ -309,8 +309,10 @@ namespace Microsoft.Office.Interop.Visio
         public Indexed<object, string> ResultStr { get; }
 
         /// <summary>Shape data cells ("Prop.X", "Prop.X.Invisible") share the row "Prop.X".</summary>
-        internal string RowName => Name.StartsWith("Prop.", StringComparison.OrdinalIgnoreCase)
-            ? string.Join(".", Name.Split('.').Take(2)) : null;
+        internal string RowName => RowNameOf(Name);
+
+        internal static string RowNameOf(string name) => name.StartsWith("Prop.", StringComparison.OrdinalIgnoreCase)
+            ? string.Join(".", name.Split('.').Take(2)) : null;
 
         public short Row => (short)Shape.PropRows.FindIndex(r => string.Equals(r, RowName, StringComparison.OrdinalIgnoreCase));
     }
