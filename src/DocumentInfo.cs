@@ -67,9 +67,9 @@ namespace BackSync
             var app = shape.Application;
             // The break-link prompt is shown only while one of these application scopes is active,
             // so other ways of adding a shape leave the links alone.
-            if (!app[ScopeCommand1024] && 
-                !app[ScopeCommand1022] && 
-                !app[ScopeCommand1184]) return;
+            if (!app.IsInScope[ScopeCommand1024] && 
+                !app.IsInScope[ScopeCommand1022] && 
+                !app.IsInScope[ScopeCommand1184]) return;
             if (Settings.Default.BreakDataLinksOnAdd)
             {
                 var window = new NativeWindow();
@@ -79,20 +79,24 @@ namespace BackSync
                 // A dry run that only fills the dictionary with the fields the user will be asked
                 // to edit.
                 RecordsetProcessor.BreakConnection(shape, dictionary, false);
-                var formNewRow = new FormNewRow(dictionary);
-                if (formNewRow.ShowDialog(window) != DialogResult.OK) return;
-                // Breaking runs inside one undo scope, so it can be undone in one step. On failure
-                // the scope is ended with false, which discards the changes.
-                var undoScope = app.BeginUndoScope("Breaking connections");
-                try
+                using (var formNewRow = new FormNewRow(dictionary))
                 {
-                    RecordsetProcessor.BreakConnection(shape, formNewRow.NewFields, true);
-                    app.EndUndoScope(undoScope, true);
-                }
-                catch (Exception ex)
-                {
-                    app.EndUndoScope(undoScope, false);
-                    MessageBox.Show(ex.Message, Resources.MessageBox_ErrorCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    var result = formNewRow.ShowDialog(window);
+                    window.ReleaseHandle();
+                    if (result != DialogResult.OK) return;
+                    // Breaking runs inside one undo scope, so it can be undone in one step. On failure
+                    // the scope is ended with false, which discards the changes.
+                    var undoScope = app.BeginUndoScope("Breaking connections");
+                    try
+                    {
+                        RecordsetProcessor.BreakConnection(shape, formNewRow.NewFields, true);
+                        app.EndUndoScope(undoScope, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        app.EndUndoScope(undoScope, false);
+                        MessageBox.Show(ex.Message, Resources.MessageBox_ErrorCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    }
                 }
             }
         }

@@ -51,7 +51,11 @@ namespace BackSync
             if (info.FormRefresh == null || info.FormRefresh.IsDisposed)
                 info.FormRefresh = new FormRefresh(_addin, window);
             if (!info.FormRefresh.Visible)
-                info.FormRefresh.Show(GetOwner(window));
+            {
+                var owner = GetOwner(window.WindowHandle32);
+                info.FormRefresh.Show(owner);
+                owner.ReleaseHandle();
+            }
             info.FormRefresh.Activate();
             return info.FormRefresh;
         }
@@ -73,7 +77,9 @@ namespace BackSync
             if (IsPanelOpened(window)) return;
             info.PanelFrame = new PanelFrame(new FormUpdates(_addin, window));
             info.PanelFrame.Panel.RefreshList();
-            info.PanelFrame.Show(GetOwner(window));
+            var owner = GetOwner(window.WindowHandle32);
+            info.PanelFrame.Show(owner);
+            owner.ReleaseHandle();
         }
 
         public FormUpdates GetWindowPanel(Window window)
@@ -81,9 +87,15 @@ namespace BackSync
             return IsPanelOpened(window) ? _documents[window.Document.ID].PanelFrame.Panel : null;
         }
 
-        internal static IWin32Window GetOwner(Window window)
+        /// <summary>
+        /// The Visio window as the owner of a form: Visio's window has no managed wrapper, so one is
+        /// assigned to its handle, and the caller releases it once the form is shown.
+        /// </summary>
+        internal static NativeWindow GetOwner(int windowHandle32)
         {
-            return NativeWindow.FromHandle(new IntPtr(window.WindowHandle32));
+            var owner = new NativeWindow();
+            owner.AssignHandle(new IntPtr(windowHandle32));
+            return owner;
         }
     }
 }

@@ -16,8 +16,10 @@ namespace BackSync
 
         public static void PromptAbout()
         {
+            var owner = DocumentManager.GetOwner(Globals.ThisAddIn.Application.WindowHandle32);
             using (var form = new FormAbout())
-                form.ShowDialog(NativeWindow.FromHandle(new IntPtr(Globals.ThisAddIn.Application.WindowHandle32)));
+                form.ShowDialog(owner);
+            owner.ReleaseHandle();
         }
 
         public FormAbout()

@@ -261,7 +261,7 @@ namespace BackSync
             buttonSynchronize.Enabled = selectedWorker != null && !selectedWorker.IsBusy;
 
             var anyBusy = listViewEx.Items.Cast<ListViewItem>()
-                .All(item => GetItemWorker(item).IsBusy);
+                .Any(item => GetItemWorker(item).IsBusy);
             // A non-zero _nextSyncItemIndex means a batch is in progress.
             buttonSynchronizeAll.Enabled = !anyBusy && _nextSyncItemIndex == 0;
             buttonPreview.Enabled = selectedWorker != null && !selectedWorker.IsBusy && _nextSyncItemIndex == 0;

@@ -18,13 +18,16 @@ namespace BackSync
             appSettings.Reload();
 
             DocumentSettings docSettings = SettingsManager.Load(doc);
-            var form = new FormSettings(appSettings, docSettings);
-
-            if (form.ShowDialog(NativeWindow.FromHandle(new IntPtr(Globals.ThisAddIn.Application.WindowHandle32))) == DialogResult.OK)
+            var owner = DocumentManager.GetOwner(Globals.ThisAddIn.Application.WindowHandle32);
+            using (var form = new FormSettings(appSettings, docSettings))
             {
-                SettingsManager.Store(doc, docSettings);
-                Properties.Settings.Default.Save();
+                if (form.ShowDialog(owner) == DialogResult.OK)
+                {
+                    SettingsManager.Store(doc, docSettings);
+                    Properties.Settings.Default.Save();
+                }
             }
+            owner.ReleaseHandle();
         }
 
 

@@ -29,6 +29,8 @@ namespace BackSync.Tests
             ConnectionString = "Driver=SQLite3;Database=" + path;
             Sql(File.ReadAllText("items.sql"));
             Visio = Example.Program.OpenDrawing(ConnectionString, "SELECT * FROM items", keyColumn);
+            // The host's window, which owns the add-in's windows, as the example host's form does.
+            Visio.WindowHandle32 = new Form().Handle.ToInt32();
             Addin = new Addin(Visio);
             Addin.Start();
         }

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BackSync.Properties;
 using Xunit;
@@ -39,6 +41,21 @@ namespace BackSync.Tests
             Assert.Equal("20", drawing.Scalar("SELECT value FROM items WHERE id = 2"));
             Assert.Equal("10", drawing.Value(1));
             Assert.NotNull(drawing.Shape(4));
+        }
+
+        [Fact]
+        public void DoubleClickInThePanelShowsTheRowsShape()
+        {
+            var drawing = new Drawing();
+            drawing.Shape(1).Delete();
+            drawing.SetValue(3, "33");
+            drawing.Run(true);
+
+            // Shape 3 now stands second on its page: the panel finds it by its ID.
+            var panel = drawing.Addin.DocumentManager.GetWindowPanel(drawing.Window);
+            Drawing.Find<ListView>(panel, "listView").SelectedIndices.Add(drawing.UpdateInfos.FindIndex(ui => ui.UpdateStatus == UpdateStatus.ModShape));
+            typeof(FormUpdates).GetMethod("listView_DoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, EventArgs.Empty });
+            Assert.Same(drawing.Shape(3), drawing.Window.Selection.PrimaryItem);
         }
 
         [Fact]

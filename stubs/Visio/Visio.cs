@@ -58,6 +58,7 @@ namespace Microsoft.Office.Interop.Visio
         public Application()
         {
             Documents = new Documents(this);
+            IsInScope = new Indexed<int, bool>(scope => _scopes.Contains(scope));
         }
 
         public Documents Documents { get; }
@@ -65,8 +66,8 @@ namespace Microsoft.Office.Interop.Visio
         public Window ActiveWindow => ActiveDocument?.Window;
         public int WindowHandle32 { get; set; }
 
-        /// <summary>IsInScope: true while the host runs the command with that ID.</summary>
-        public bool this[int scope] => _scopes.Contains(scope);
+        /// <summary>True while the host runs the command with that ID.</summary>
+        public Indexed<int, bool> IsInScope { get; }
 
         /// <summary>Visio raises these when it opens or closes a file; the example host does neither.</summary>
         public event Action<Document> DocumentOpened;
