@@ -260,8 +260,7 @@ namespace BackSync
             var selectedWorker = GetItemWorker(GetSelectedItem());
             buttonSynchronize.Enabled = selectedWorker != null && !selectedWorker.IsBusy;
 
-            var anyBusy = listViewEx.Items.Cast<ListViewItem>()
-                .Any(item => GetItemWorker(item).IsBusy);
+            var anyBusy = AnyBusy();
             // A non-zero _nextSyncItemIndex means a batch is in progress.
             buttonSynchronizeAll.Enabled = !anyBusy && _nextSyncItemIndex == 0;
             buttonPreview.Enabled = selectedWorker != null && !selectedWorker.IsBusy && _nextSyncItemIndex == 0;
