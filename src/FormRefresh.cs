@@ -32,8 +32,8 @@ namespace BackSync
             for (var index = 1; index <= dataRecordsets.Count; index++)
             {
                 var dataRecordset = dataRecordsets[index];
-                // Recordsets with merging disabled are not listed.
-                if (dataRecordset.RefreshSettings == (int)DtRefreshSettings.visDtMergeDisabled)
+                // Recordsets whose refresh overwrites the shapes' own changes are not listed.
+                if (dataRecordset.RefreshSettings == (int)VisRefreshSettings.visRefreshOverwriteAll)
                 {
                     continue;
                 }

@@ -25,8 +25,8 @@ namespace BackSync.Tests
         public void SynchronizeDialogListsRecordsetsAndKeepsWriteBoxInDocument()
         {
             var drawing = new Drawing();
-            var mergeDisabled = drawing.Doc.DataRecordsets.Add(drawing.ConnectionString, "SELECT * FROM items", 0, "merge disabled");
-            mergeDisabled.RefreshSettings = (int)DtRefreshSettings.visDtMergeDisabled;
+            var overwriteAll = drawing.Doc.DataRecordsets.Add(drawing.ConnectionString, "SELECT * FROM items", 0, "overwrite all");
+            overwriteAll.RefreshSettings = (int)IVisio.VisRefreshSettings.visRefreshOverwriteAll;
             drawing.Doc.DataRecordsets.Add(drawing.ConnectionString, "SELECT id FROM items", 0, "ids");
             drawing.Addin.Synchronize();
             var form = Application.OpenForms.OfType<FormRefresh>().Single();
