@@ -12,8 +12,6 @@ namespace Example
 {
     public static class Program
     {
-        private const int DuplicateCommand = 1024;
-
         [STAThread]
         public static void Main(string[] args)
         {
@@ -51,7 +49,7 @@ namespace Example
         public static IVisio.Shape Duplicate(IVisio.Shape shape)
         {
             IVisio.Shape copy = null;
-            shape.Application.RunInScope(DuplicateCommand, () => copy = shape.Duplicate());
+            shape.Application.RunInScope((int)IVisio.VisUICmds.visCmdUFEditDuplicate, () => copy = shape.Duplicate());
             return copy;
         }
     }

@@ -8,10 +8,6 @@ namespace BackSync
 {
     public class DocumentInfo
     {
-        private const int ScopeCommand1024 = 1024;
-        private const int ScopeCommand1022 = 1022;
-        private const int ScopeCommand1184 = 1184;
-
         private readonly IVisio.Document _doc;
 
         private readonly DocumentSettings _docSettings;
@@ -65,11 +61,11 @@ namespace BackSync
                 }
             }
             var app = shape.Application;
-            // The break-link prompt is shown only while one of these application scopes is active,
-            // so other ways of adding a shape leave the links alone.
-            if (!app.IsInScope[ScopeCommand1024] && 
-                !app.IsInScope[ScopeCommand1022] && 
-                !app.IsInScope[ScopeCommand1184]) return;
+            // The break-link prompt is shown only while Visio's Duplicate, Paste or drag-duplicate
+            // command runs, so other ways of adding a shape leave the links alone.
+            if (!app.IsInScope[(int)IVisio.VisUICmds.visCmdUFEditDuplicate] && 
+                !app.IsInScope[(int)IVisio.VisUICmds.visCmdUFEditPaste] && 
+                !app.IsInScope[(int)IVisio.VisUICmds.visCmdDragDuplicate]) return;
             if (Settings.Default.BreakDataLinksOnAdd)
             {
                 var window = new NativeWindow();

@@ -19,6 +19,8 @@ namespace Microsoft.Office.Interop.Visio
 
     public enum VisSectionIndices { visSectionProp = 243 }
 
+    public enum VisUICmds { visCmdUFEditPaste = 1022, visCmdUFEditDuplicate = 1024, visCmdDragDuplicate = 1184 }
+
     /// <summary>Visio's indexed properties, such as ItemFromID[id] and CellsU[name].</summary>
     public class Indexed<TKey, TValue>
     {
