@@ -45,7 +45,7 @@ namespace BackSync
             this.menuItemDeleteSource = new System.Windows.Forms.ToolStripMenuItem();
             this.menuItemBreakDataConnection = new System.Windows.Forms.ToolStripMenuItem();
             this.menuItemDeleteShape = new System.Windows.Forms.ToolStripMenuItem();
-            this.noneToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuItemIgnore = new System.Windows.Forms.ToolStripMenuItem();
             this.menuItemRevertAction = new System.Windows.Forms.ToolStripMenuItem();
             this.buttonApply = new System.Windows.Forms.Button();
             this.buttonRefresh = new System.Windows.Forms.Button();
@@ -112,7 +112,7 @@ namespace BackSync
             this.menuItemDeleteSource,
             this.menuItemBreakDataConnection,
             this.menuItemDeleteShape,
-            this.noneToolStripMenuItem,
+            this.menuItemIgnore,
             this.menuItemRevertAction});
             this.contextMenu.Name = "contextMenu";
             this.contextMenu.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
@@ -129,7 +129,7 @@ namespace BackSync
             // 
             this.menuItemUseSource.Name = "menuItemUseSource";
             resources.ApplyResources(this.menuItemUseSource, "menuItemUseSource");
-            this.menuItemUseSource.Click += new System.EventHandler(this.menuItemuseSource_Click);
+            this.menuItemUseSource.Click += new System.EventHandler(this.menuItemUseSource_Click);
             // 
             // menuItemUseShape
             // 
@@ -155,11 +155,11 @@ namespace BackSync
             resources.ApplyResources(this.menuItemDeleteShape, "menuItemDeleteShape");
             this.menuItemDeleteShape.Click += new System.EventHandler(this.menuItemDeleteShape_Click);
             // 
-            // noneToolStripMenuItem
+            // menuItemIgnore
             // 
-            this.noneToolStripMenuItem.Name = "noneToolStripMenuItem";
-            resources.ApplyResources(this.noneToolStripMenuItem, "noneToolStripMenuItem");
-            this.noneToolStripMenuItem.Click += new System.EventHandler(this.noneToolStripMenuItem_Click);
+            this.menuItemIgnore.Name = "menuItemIgnore";
+            resources.ApplyResources(this.menuItemIgnore, "menuItemIgnore");
+            this.menuItemIgnore.Click += new System.EventHandler(this.menuItemIgnore_Click);
             // 
             // menuItemRevertAction
             // 
@@ -252,7 +252,7 @@ namespace BackSync
         private System.Windows.Forms.Button buttonRefresh;
         private System.Windows.Forms.ToolStripMenuItem menuItemAddSource;
         private System.Windows.Forms.ToolStripMenuItem menuItemBreakDataConnection;
-        private System.Windows.Forms.ToolStripMenuItem noneToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem menuItemIgnore;
         private System.Windows.Forms.CheckBox checkBoxMissing;
         private System.Windows.Forms.CheckBox checkBoxNew;
         private System.Windows.Forms.CheckBox checkBoxModified;

@@ -49,7 +49,7 @@ namespace BackSync
         /// <summary>
         /// Statuses not listed here, including None, are always shown.
         /// </summary>
-        private bool SholdShowItem(UpdateInfo info)
+        private bool ShouldShowItem(UpdateInfo info)
         {
             switch (info.UpdateStatus)
             {
@@ -81,7 +81,7 @@ namespace BackSync
         {
             // Every filter change must come through here so that Items and VirtualListSize stay in
             // step.
-            _listItems = _thisAddin.DocumentManager.GetDocumentUpdateInfos(_window.Document.ID).Where(SholdShowItem).ToList();
+            _listItems = _thisAddin.DocumentManager.GetDocumentUpdateInfos(_window.Document.ID).Where(ShouldShowItem).ToList();
 
             // Setting the size to zero first forces the virtual list to drop its cached rows and
             // request every row again. A size equal to the current one would be ignored.
@@ -100,7 +100,7 @@ namespace BackSync
             menuItemUseSource.Enabled = selectedAny;
             menuItemDeleteShape.Enabled = selectedAny;
             menuItemBreakDataConnection.Enabled = selectedAny;
-            noneToolStripMenuItem.Enabled = selectedAny;
+            menuItemIgnore.Enabled = selectedAny;
 
             menuItemDeleteSource.Enabled = selectedAny;
             menuItemAddSource.Enabled = selectedAny;
@@ -143,7 +143,7 @@ namespace BackSync
             }
         }
 
-        private void menuItemuseSource_Click(object sender, EventArgs e)
+        private void menuItemUseSource_Click(object sender, EventArgs e)
         {
             foreach (int index in listView.SelectedIndices)
             {
@@ -194,11 +194,11 @@ namespace BackSync
         /// </summary>
         private void SetItemGroupAction(int index, UpdateAction action)
         {
-            for (var index1 = 0; index1 < _listItems.Count; index1++)
+            for (var otherIndex = 0; otherIndex < _listItems.Count; otherIndex++)
             {
-                if (Items[index1].Key.SequenceEqual(Items[index].Key))
+                if (Items[otherIndex].Key.SequenceEqual(Items[index].Key))
                 {
-                    SetItemAction(index1, action);
+                    SetItemAction(otherIndex, action);
                 }
             }
         }
@@ -227,8 +227,7 @@ namespace BackSync
         {
             foreach (int index in listView.SelectedIndices)
             {
-                UpdateAction action = Items[index].UpdateAction;
-                switch (action)
+                switch (Items[index].UpdateAction)
                 {
                     case UpdateAction.UpdateUsingShape:
                     case UpdateAction.UpdateUsingSource:
@@ -402,8 +401,7 @@ namespace BackSync
 
         private void listView_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
         {
-            int index = e.ItemIndex;
-            UpdateInfo info = Items[index];
+            UpdateInfo info = Items[e.ItemIndex];
 
             // Subitem order must match the designer's column order: Row, Property, Source,
             // Original, Shape, Status, Action. The indexes 0 to 6 used below depend on it.
@@ -497,7 +495,7 @@ namespace BackSync
             runner.RunSync(true, true);
         }
 
-        private void noneToolStripMenuItem_Click(object sender, EventArgs e)
+        private void menuItemIgnore_Click(object sender, EventArgs e)
         {
             foreach (int index in listView.SelectedIndices)
             {
