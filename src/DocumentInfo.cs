@@ -68,9 +68,8 @@ namespace BackSync
                 !app.IsInScope[(int)IVisio.VisUICmds.visCmdDragDuplicate]) return;
             if (Settings.Default.BreakDataLinksOnAdd)
             {
-                var window = new NativeWindow();
                 // Gives the dialog the diagram window as owner so it stays modal over that window.
-                window.AssignHandle((IntPtr)shape.Document.Application.ActiveWindow.WindowHandle32);
+                var window = DocumentManager.GetOwner(shape.Document.Application.ActiveWindow.WindowHandle32);
                 var dictionary = new Dictionary<string, string>();
                 // A dry run that only fills the dictionary with the fields the user will be asked
                 // to edit.

@@ -266,10 +266,9 @@ namespace BackSync
             buttonPreview.Enabled = selectedWorker != null && !selectedWorker.IsBusy && _nextSyncItemIndex == 0;
             buttonPreviewAll.Enabled = !anyBusy && _nextSyncItemIndex == 0;
 
-            var busy = AnyBusy();
             // Closing stays disabled while work runs or a batch is still pending.
-            buttonClose.Enabled = !busy && _nextSyncItemIndex == 0;
-            buttonStop.Enabled = busy;
+            buttonClose.Enabled = !anyBusy && _nextSyncItemIndex == 0;
+            buttonStop.Enabled = anyBusy;
         }
 
         private void listViewEx_SelectedIndexChanged(object sender, EventArgs e)
