@@ -68,17 +68,15 @@ namespace BackSync
                 !app.IsInScope[(int)IVisio.VisUICmds.visCmdDragDuplicate]) return;
             if (Settings.Default.BreakDataLinksOnAdd)
             {
-                // Gives the dialog the diagram window as owner so it stays modal over that window.
-                var window = DocumentManager.GetOwner(shape.Document.Application.ActiveWindow.WindowHandle32);
                 var dictionary = new Dictionary<string, string>();
                 // A dry run that only fills the dictionary with the fields the user will be asked
                 // to edit.
                 RecordsetProcessor.BreakConnection(shape, dictionary, false);
+                // Gives the dialog the diagram window as owner so it stays modal over that window.
+                using (var window = DocumentManager.GetOwner(shape.Document.Application.ActiveWindow.WindowHandle32))
                 using (var formNewRow = new FormNewRow(dictionary))
                 {
-                    var result = formNewRow.ShowDialog(window);
-                    window.ReleaseHandle();
-                    if (result != DialogResult.OK) return;
+                    if (formNewRow.ShowDialog(window) != DialogResult.OK) return;
                     // Breaking runs inside one undo scope, so it can be undone in one step. On failure
                     // the scope is ended with false, which discards the changes.
                     var undoScope = app.BeginUndoScope("Breaking connections");

@@ -51,11 +51,8 @@ namespace BackSync
             if (info.FormRefresh == null || info.FormRefresh.IsDisposed)
                 info.FormRefresh = new FormRefresh(_addin, window);
             if (!info.FormRefresh.Visible)
-            {
-                var owner = GetOwner(window.WindowHandle32);
-                info.FormRefresh.Show(owner);
-                owner.ReleaseHandle();
-            }
+                using (var owner = GetOwner(window.WindowHandle32))
+                    info.FormRefresh.Show(owner);
             info.FormRefresh.Activate();
             return info.FormRefresh;
         }
@@ -77,9 +74,8 @@ namespace BackSync
             if (IsPanelOpened(window)) return;
             info.PanelFrame = new PanelFrame(new FormUpdates(_addin, window));
             info.PanelFrame.Panel.RefreshList();
-            var owner = GetOwner(window.WindowHandle32);
-            info.PanelFrame.Show(owner);
-            owner.ReleaseHandle();
+            using (var owner = GetOwner(window.WindowHandle32))
+                info.PanelFrame.Show(owner);
         }
 
         public FormUpdates GetWindowPanel(Window window)
@@ -89,13 +85,18 @@ namespace BackSync
 
         /// <summary>
         /// The Visio window as the owner of a form: Visio's window has no managed wrapper, so one is
-        /// assigned to its handle, and the caller releases it once the form is shown.
+        /// assigned to its handle until the caller disposes it, once the form is shown.
         /// </summary>
-        internal static NativeWindow GetOwner(int windowHandle32)
+        internal static OwnerWindow GetOwner(int windowHandle32)
         {
-            var owner = new NativeWindow();
+            var owner = new OwnerWindow();
             owner.AssignHandle(new IntPtr(windowHandle32));
             return owner;
+        }
+
+        internal class OwnerWindow : NativeWindow, IDisposable
+        {
+            public void Dispose() => ReleaseHandle();
         }
     }
 }

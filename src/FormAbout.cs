@@ -16,10 +16,9 @@ namespace BackSync
 
         public static void PromptAbout()
         {
-            var owner = DocumentManager.GetOwner(Globals.ThisAddIn.Application.WindowHandle32);
+            using (var owner = DocumentManager.GetOwner(Globals.ThisAddIn.Application.WindowHandle32))
             using (var form = new FormAbout())
                 form.ShowDialog(owner);
-            owner.ReleaseHandle();
         }
 
         public FormAbout()

@@ -18,7 +18,7 @@ namespace BackSync
             appSettings.Reload();
 
             DocumentSettings docSettings = SettingsManager.Load(doc);
-            var owner = DocumentManager.GetOwner(Globals.ThisAddIn.Application.WindowHandle32);
+            using (var owner = DocumentManager.GetOwner(Globals.ThisAddIn.Application.WindowHandle32))
             using (var form = new FormSettings(appSettings, docSettings))
             {
                 if (form.ShowDialog(owner) == DialogResult.OK)
@@ -27,7 +27,6 @@ namespace BackSync
                     Properties.Settings.Default.Save();
                 }
             }
-            owner.ReleaseHandle();
         }
 
 
